@@ -1,7 +1,6 @@
 using LiteNetLib;
 using LiteNetLib.Utils;
 using NWNetwork;
-using NWNetwork.server;
 using UnityEngine;
 
 /// <summary>

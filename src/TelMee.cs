@@ -350,7 +350,7 @@ public class TelMee : MonoBehaviour
 
     void Listener_ConnectionRequestEvent(ConnectionRequest request)
     {
-        if (serverManager.PeersCount < 30)
+        if (serverManager.ConnectedPeersCount < 30)
             request.AcceptIfKey("SomeConnectionKey");
         else
             request.Reject();
@@ -364,7 +364,7 @@ public class TelMee : MonoBehaviour
 
         if (!connectedClients.TryGetValue(peer, out pair))
         {
-            GameObject go = new GameObject(peer.EndPoint.ToString());
+            GameObject go = new GameObject(peer.ToString());
             network = go.AddComponent<NetClient>();
             network.Init(peer.Id);
 
@@ -377,7 +377,7 @@ public class TelMee : MonoBehaviour
             network = pair.Value;
         }
 
-        Debug.Log(string.Format("We got connection: {0}", peer.EndPoint)); // Show peer ip
+        Debug.Log(string.Format("We got connection: {0}", peer)); // Show peer ip
 
         NetDataWriter writer = new NetDataWriter();
 
@@ -408,7 +408,7 @@ public class TelMee : MonoBehaviour
     {
         server = peer;
 
-        Debug.Log("Connected To Server: " + server.EndPoint);
+        Debug.Log("Connected To Server: " + server);
     }
 
     private void Listener_PeerDisconnectedEvent(NetPeer peer, DisconnectInfo disconnectInfo)
@@ -435,7 +435,7 @@ public class TelMee : MonoBehaviour
         }
     }
 
-    private void ClientListener_NetworkReceiveEvent(NetPeer peer, NetPacketReader dataReader, DeliveryMethod deliveryMethod)
+    private void ClientListener_NetworkReceiveEvent(NetPeer peer, NetPacketReader dataReader, byte channelNumber, DeliveryMethod deliveryMethod)
     {
         NetMessage messageType = (NetMessage)dataReader.GetInt();
 
@@ -581,7 +581,7 @@ public class TelMee : MonoBehaviour
         }
     }
 
-    private void ServerListener_NetworkReceiveEvent(NetPeer peer, NetPacketReader dataReader, DeliveryMethod deliveryMethod)
+    private void ServerListener_NetworkReceiveEvent(NetPeer peer, NetPacketReader dataReader, byte channelNumber, DeliveryMethod deliveryMethod)
     {
 
         NetMessage messageType = (NetMessage)dataReader.GetInt();

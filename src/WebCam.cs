@@ -203,14 +203,15 @@ public class WebCam : MonoBehaviour
 
         // Field order is the wire format the receiver must read back: type, id, width, height,
         // then length-prefixed JPEG.
-        writer.Put((int)DataType.WebCam);
+        writer.Put((int)TelMee.NetMessage.VideoFrame);
         writer.Put(TelMee.instance.NetID);
         writer.Put(WCWidth);
         writer.Put(WCHeight);
 
         writer.PutBytesWithLength(image);
 
-        // Sequenced delivery drops late frames instead of replaying stale video.
-        TelMee.instance.Server.Send(writer, DeliveryMethod.Sequenced);
+        // Reliable ordered, as NetVideo sends the same message: a frame is larger than one unreliable
+        // packet carries, and only reliable messages are split.
+        TelMee.instance.Server.Send(writer, DeliveryMethod.ReliableOrdered);
     }
 }
