@@ -199,7 +199,7 @@ public class TelMee : MonoBehaviour
         d.Put(instance.NetID);
         d.Put(samples);
         d.PutBytesWithLength(data);
-        instance.Server.Send(d, DeliveryMethod.ReliableUnordered);
+        instance.Server.Send(d, DeliveryMethod.ReliableOrdered);
 
     }
 
