@@ -42,8 +42,9 @@ public static class Program
     {
         string[] words = line.Split(' ', 2);
         string rest = words.Length > 1 ? words[1] : "";
-        PanelLogic panel = telMee?.panelLogic;
-        switch (telMee == null && words[0] != "quit" ? "" : words[0])
+        if (telMee == null) return words[0] != "quit";
+        PanelLogic panel = telMee.panelLogic;
+        switch (words[0])
         {
             case "create": telMee.CreateRoom(); break;
             case "join": telMee.JoinRoom(); break;
