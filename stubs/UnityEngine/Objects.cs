@@ -289,7 +289,7 @@ namespace UnityEngine
             }
         }
 
-        static bool Runs(Behaviour behaviour) => !behaviour.destroyed && behaviour.enabled && behaviour.gameObject.activeInHierarchy;
+        internal static bool Runs(Behaviour behaviour) => !behaviour.destroyed && behaviour.enabled && behaviour.gameObject.activeInHierarchy;
 
         internal static void Wake(Behaviour behaviour)
         {

@@ -14,7 +14,7 @@ namespace UnityEngine
 
     public class Camera : Behaviour
     {
-        public static Camera main => Host.live.OfType<Camera>().FirstOrDefault(camera => camera.enabled && camera.gameObject.activeInHierarchy);
+        public static Camera main => Host.live.OfType<Camera>().FirstOrDefault(Host.Runs);
 
         // The screen point (x, y) is the ray straight down onto the floor point (x, 0, y).
         public Ray ScreenPointToRay(Vector3 position) => new Ray(new Vector3(position.x, transform.position.y, position.y), new Vector3(0, -1, 0));
@@ -109,7 +109,7 @@ namespace UnityEngine.EventSystems
 {
     public class EventSystem : Behaviour
     {
-        public static EventSystem current => Host.live.OfType<EventSystem>().FirstOrDefault(system => system.enabled && system.gameObject.activeInHierarchy);
+        public static EventSystem current => Host.live.OfType<EventSystem>().FirstOrDefault(Host.Runs);
 
         // The stand-in has no UI raycasting, so nothing is ever selected.
         public GameObject currentSelectedGameObject => null;
