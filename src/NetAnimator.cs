@@ -15,8 +15,8 @@ public class NetAnimator : MonoBehaviour
 
     float lastUpdate;
 
-    // Start is called before the first frame update
-    void Start()
+    // Awake, not Start: a SetAnimator message can come right behind the Spawn, before the first frame
+    void Awake()
     {
         this.ni = GetComponent<NetIdentity>();
 
@@ -35,8 +35,9 @@ public class NetAnimator : MonoBehaviour
     // Update is called once per frame
     void Update()
     {
-        // At most one message per 0.1 s, up to 10 per second, sent even when nothing changed.
-        if (Time.time - lastUpdate < updatetThreshold)
+        // At most one message per 0.1 s while connected, up to 10 per second, sent even when nothing
+        // changed.
+        if (Time.time - lastUpdate < updatetThreshold || TelMee.instance.Server == null)
         {
             return;
         }

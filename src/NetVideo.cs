@@ -21,7 +21,7 @@ public class NetVideo : MonoBehaviour
     // Update is called once per frame
     void Update()
     {
-        if (UpdateNeeded() == false)
+        if (!isSending || UpdateNeeded() == false || TelMee.instance.Server == null)
         {
             return;
         }

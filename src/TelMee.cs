@@ -57,6 +57,8 @@ public class TelMee : MonoBehaviour
 
     public List<NetIdentity> preSpawnedObjects = new List<NetIdentity>();
     List<NetIdentity> spawnedObjects = new List<NetIdentity>();
+    // The server's own record of each spawn, kept whether or not this instance also joined the room.
+    List<NetIdentity> serverSpawnedObjects = new List<NetIdentity>();
     List<Transform> avatarIconButtons = new List<Transform>();
     int userModelPrefabID;
     int userAvatarIconID;
@@ -152,7 +154,7 @@ public class TelMee : MonoBehaviour
             else
             {
                 RaycastHit hit;
-                if (Physics.Raycast(Camera.main.ScreenPointToRay(Input.mousePosition), out hit))
+                if (localClient != null && Physics.Raycast(Camera.main.ScreenPointToRay(Input.mousePosition), out hit))
                 {
                     var tr = hit.transform;
                     localClient.Goto(hit.point);
@@ -337,8 +339,9 @@ public class TelMee : MonoBehaviour
         }
 
         connectedClients.Clear();
+        serverSpawnedObjects.Clear();
 
-        netObjectIdentityCounter = 0;
+        netObjectIdentityCounter = preSpawnedObjects.Count;
         server = null;
         ownNetID = 0;
     }
@@ -385,11 +388,11 @@ public class TelMee : MonoBehaviour
         writer.Put(peer.Id);
         peer.Send(writer, DeliveryMethod.ReliableOrdered);
 
-        for (int i = 0; i < spawnedObjects.Count; i++)
+        for (int i = 0; i < serverSpawnedObjects.Count; i++)
         {
             writer.Reset();
 
-            var networkID = spawnedObjects[i];
+            var networkID = serverSpawnedObjects[i];
 
             writer.Put((int)NetMessage.Spawn);
             writer.Put(networkID.OwnerNetID);
@@ -421,6 +424,7 @@ public class TelMee : MonoBehaviour
         {
             Destroy(pair.Key);
             connectedClients.Remove(peer);
+            serverSpawnedObjects.RemoveAll(ni => ni.OwnerNetID == peer.Id);
             var toRemove = spawnedObjects.FindAll(ni => ni.OwnerNetID == peer.Id);
             foreach (var item in toRemove)
             {
@@ -604,6 +608,20 @@ public class TelMee : MonoBehaviour
                 writer.Put(netObjectIdentityCounter);
                 writer.Put(newUsername);
                 writer.Put(newAvatarIconID);
+
+                // The record is the label above the sender's marker, so it goes with the marker.
+                var record = Instantiate(avatarIconPrefab);
+                record.transform.parent = connectedClients[peer].Key.transform;
+                record.transform.localPosition = new Vector3(0f, 3f, 0f);
+                var recordIdentity = record.AddComponent<NetIdentity>();
+                recordIdentity.OwnerNetID = owningClient;
+                recordIdentity.PrefabID = newPrefab;
+                recordIdentity.NetObjectID = netObjectIdentityCounter;
+                var recordIcon = record.GetComponent<IconLogic>();
+                recordIcon.AvatarID = newAvatarIconID;
+                recordIcon.target = target;
+                recordIcon.Username = newUsername;
+                serverSpawnedObjects.Add(recordIdentity);
                 netObjectIdentityCounter++;
 
                 serverManager.SendToAll(writer, DeliveryMethod.ReliableOrdered);

@@ -41,7 +41,7 @@ public class VideoStreamManager : MonoBehaviour {
 
         foreach (var item in videoStreams)
         {
-            if(currTime - item.Value.lastFrameTime > 1f)
+            if(currTime - item.Value.lastFrameTime > streamTimeOut)
             {
                 TelMee.instance.boardTexs[item.Value.channel].LoadImage(emptyTexture);
                 availChannels.Add(item.Value.channel);

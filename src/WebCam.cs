@@ -122,9 +122,10 @@ public class WebCam : MonoBehaviour
                 webcamTexture.Stop();
 
             if (vp != null)
+            {
                 vp.Play();
-
-            texture = vp.targetTexture;
+                texture = vp.targetTexture;
+            }
         }
 
         Renderer renderer = GetComponent<Renderer>();
@@ -141,7 +142,8 @@ public class WebCam : MonoBehaviour
         }
 
         // The snapshot buffer follows the source size, which may differ from WCWidth and WCHeight.
-        snap.Resize(texture.width, texture.height);
+        if (texture != null)
+            snap.Resize(texture.width, texture.height);
     }
 
     private void OnEnable() {
@@ -159,7 +161,7 @@ public class WebCam : MonoBehaviour
 
     public byte[] GetWCSnapData()
     {
-        if (FakeWebCam)
+        if (FakeWebCam && vp != null)
         {
             // Reads from the active render texture, so the video must render into a RenderTexture.
             RenderTexture rt = vp.texture as RenderTexture;
@@ -167,8 +169,10 @@ public class WebCam : MonoBehaviour
             RenderTexture.active = rt;
             snap.ReadPixels(new Rect(0, 0, rt.width, rt.height), 0, 0);
         }
-        else
+        else if (!FakeWebCam)
         {
+            // A camera reports its real size only once its first frame has come.
+            snap.Resize(webcamTexture.width, webcamTexture.height);
             snap.SetPixels(webcamTexture.GetPixels());
         }
 

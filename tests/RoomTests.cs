@@ -72,12 +72,18 @@ public class RoomTests : SceneTest
     }
 
     [Fact]
-    public void JoinedPlayerSpawnsWithLabelAndLaterPlayersGetTheAvatar()
+    public void JoinedPlayerSpawnsWithLabelAndGetsTheAvatarsAlreadyThere()
     {
         PlayerPrefs.SetString("UserName", "Alice");
         PlayerPrefs.SetInt("IconID", 2);
         PlayerPrefs.SetInt("ModelID", 0);
-        CreateAndJoin();
+        BuildScene();
+        telMee.CreateRoom();
+        int id = PeerConnects();
+        PeerSend(TelMee.NetMessage.RequestSpawn, w => { w.Put(id); w.Put(1); w.Put("Bob"); w.Put(3); });
+        Assert.True(RunUntil(() => Received(TelMee.NetMessage.Spawn).Any()));
+        telMee.JoinRoom();
+        Assert.True(RunUntil(() => OwnAvatar != null && OwnAvatar.GetComponent<NavMeshAgent>() != null));
 
         NetIdentity avatar = OwnAvatar;
         Assert.Equal("Avatar0(Clone)", avatar.name);
@@ -89,11 +95,12 @@ public class RoomTests : SceneTest
         Assert.Same(telMee.AvatarIconButtons[2].GetChild(0).GetComponent<UnityEngine.UI.Image>().sprite, label.avatarIcon.sprite);
         Near(-Flat(telMee.target.position - label.transform.position), label.transform.forward);
 
-        ConnectPeer();
-        Assert.True(RunUntil(() => Received(TelMee.NetMessage.Spawn).Any()));
-        NetDataReader spawn = Received(TelMee.NetMessage.Spawn)[0];
-        Assert.Equal(new object[] { telMee.NetID, 0, avatar.NetObjectID, "Alice", 2 },
-            new object[] { spawn.GetInt(), spawn.GetInt(), spawn.GetInt(), spawn.GetString(), spawn.GetInt() });
+        // Bob's avatar was spawned before this player joined.
+        NetIdentity earlier = Live<NetIdentity>().Single(ni => ni.OwnerNetID == id);
+        Assert.Equal("Avatar1(Clone)", earlier.name);
+        Assert.Null(earlier.GetComponent<ClientLogic>());
+        Assert.Equal("Bob", earlier.GetComponentInChildren<IconLogic>().avatarName.text);
+        Assert.Same(telMee.AvatarIconButtons[3].GetChild(0).GetComponent<UnityEngine.UI.Image>().sprite, earlier.GetComponentInChildren<IconLogic>().avatarIcon.sprite);
     }
 
     [Fact]
@@ -120,20 +127,48 @@ public class RoomTests : SceneTest
     public void PositionsAndAnimatorsPassThroughTheHost()
     {
         CreateAndJoin();
-        NetIdentity peerAvatar = PeerJoins(PeerConnects());
+        int id = PeerConnects();
+        // The values come right behind the Spawn, so they reach the avatar before its first frame.
+        PeerSend(TelMee.NetMessage.RequestSpawn, w => { w.Put(id); w.Put(1); w.Put("Peer"); w.Put(1); });
+        PeerSend(TelMee.NetMessage.SetAnimator, w => { w.Put(id); w.Put(OwnAvatar.NetObjectID + 1); w.Put(0.25f); w.Put(true); w.Put(7); });
+        int Shown(NetIdentity avatar) => avatar.GetComponent<Animator>().GetInteger(Animator.StringToHash("Animation_int"));
+        Assert.True(RunUntil(() => Live<NetIdentity>().Any(ni => ni.OwnerNetID == id && Shown(ni) == 7)));
+        NetIdentity peerAvatar = Live<NetIdentity>().Single(ni => ni.OwnerNetID == id);
+        Animator animator = peerAvatar.GetComponent<Animator>();
+        Assert.Equal(0.25f, animator.GetFloat(Animator.StringToHash("Speed_f")));
+        Assert.True(animator.GetBool(Animator.StringToHash("Grounded")));
 
         Host.PressMouse(1, 1);
         Assert.True(RunUntil(() => Received(TelMee.NetMessage.SetPosition).Any(r => r.GetInt() == telMee.NetID && r.GetInt() == OwnAvatar.NetObjectID)));
         Assert.True(RunUntil(() => Received(TelMee.NetMessage.SetAnimator).Any(r => r.GetInt() == telMee.NetID && r.GetInt() == OwnAvatar.NetObjectID && r.GetFloat() == 0.49f)));
 
         PeerSetsPosition(peerAvatar, new float[] { 5, 0, 6 }, new float[] { 0, 1, 0, 0 });
-        PeerSend(TelMee.NetMessage.SetAnimator, w => { w.Put(peerAvatar.OwnerNetID); w.Put(peerAvatar.NetObjectID); w.Put(0.25f); w.Put(true); w.Put(7); });
-        Animator animator = peerAvatar.GetComponent<Animator>();
-        Assert.True(RunUntil(() => animator.GetInteger(Animator.StringToHash("Animation_int")) == 7));
+        Assert.True(RunUntil(() => peerAvatar.transform.position.x == 5));
         Near(new Vector3(5, 0, 6), peerAvatar.transform.position);
         Assert.Equal(new Quaternion(0, 1, 0, 0), peerAvatar.transform.localRotation);
-        Assert.Equal(0.25f, animator.GetFloat(Animator.StringToHash("Speed_f")));
-        Assert.True(animator.GetBool(Animator.StringToHash("Grounded")));
+    }
+
+    [Fact]
+    public void PartsWaitForTheConnectionAndAWebCamWithoutVideoSendsBlankFrames()
+    {
+        BuildScene();
+        GameObject prop = Object.Instantiate(telMee.clientPrefabs[0]);
+        prop.AddComponent<NetIdentity>().NetObjectID = 99;
+        prop.AddComponent<NetAnimator>();
+        prop.SetActive(true);
+        GameObject video = new GameObject("Video");
+        video.AddComponent<NetVideo>();
+        telMee.webCam.vp = null;
+        Run(0.3);
+        Object.Destroy(video);
+
+        telMee.CreateRoom();
+        ConnectPeer();
+        telMee.JoinRoom();
+        telMee.panelLogic.ToggleVideoSending();
+        Assert.True(RunUntil(() => Received(TelMee.NetMessage.SetAnimator).Any(r => r.GetInt() == 0 && r.GetInt() == 99)));
+        Assert.True(RunUntil(() => telMee.boardTexs[0].width == telMee.webCam.WCWidth));
+        Assert.DoesNotContain("Exception", log.ToString());
     }
 
     [Fact]

@@ -23,6 +23,8 @@ public abstract class SceneTest : IDisposable
     protected NetPeer peerServer;
     protected readonly EventBasedNetListener peerListener = new EventBasedNetListener();
     protected readonly List<byte[]> received = new List<byte[]>();
+    // What the scene printed, exceptions that the frame loop caught included.
+    protected readonly StringWriter log = new StringWriter();
 
     protected SceneTest()
     {
@@ -30,6 +32,7 @@ public abstract class SceneTest : IDisposable
         if (Directory.Exists(folder)) Directory.Delete(folder, true);
         Directory.CreateDirectory(folder);
         Directory.SetCurrentDirectory(folder);
+        Console.SetOut(log);
         peerListener.PeerConnectedEvent += server => peerServer = server;
         peerListener.NetworkReceiveEvent += (from, reader, channel, method) => received.Add(reader.GetRemainingBytes());
     }
