@@ -172,7 +172,8 @@ public class WebCam : MonoBehaviour
         else if (!FakeWebCam)
         {
             // A camera reports its real size only once its first frame has come.
-            snap.Resize(webcamTexture.width, webcamTexture.height);
+            if (snap.width != webcamTexture.width || snap.height != webcamTexture.height)
+                snap.Resize(webcamTexture.width, webcamTexture.height);
             snap.SetPixels(webcamTexture.GetPixels());
         }
 
