@@ -44,8 +44,8 @@ public class NetAnimator : MonoBehaviour
         lastUpdate = Time.time;
 
         NetDataWriter ndw = new NetDataWriter();
-        // Layout: type 4, owner ID, object ID, then one value per parameter.
-        ndw.Put(4);
+        // Layout: type SetAnimator, owner ID, object ID, then one value per parameter.
+        ndw.Put((int)TelMee.NetMessage.SetAnimator);
         ndw.Put(ni.OwnerNetID);
         ndw.Put(ni.NetObjectID);
 

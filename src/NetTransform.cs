@@ -34,8 +34,8 @@ public class NetTransform : MonoBehaviour
         lastRot = transform.localRotation;
 
         NetDataWriter ndw = new NetDataWriter();
-        // Layout: type 3, owner ID, object ID, three position floats, four rotation floats.
-        ndw.Put(3);
+        // Layout: type SetPosition, owner ID, object ID, three position floats, four rotation floats.
+        ndw.Put((int)TelMee.NetMessage.SetPosition);
         ndw.Put(ni.OwnerNetID);
         ndw.Put(ni.NetObjectID);
 

@@ -27,8 +27,8 @@ public class NetVideo : MonoBehaviour
         }
 
         NetDataWriter ndw = new NetDataWriter();
-        // Type 5 carries only the type, with no IDs or image data.
-        ndw.Put(5);
+        // VideoFrame here carries only the type, with no IDs or image data.
+        ndw.Put((int)TelMee.NetMessage.VideoFrame);
 
         // Sent reliable ordered, unlike the transform and animator messages.
         TelMee.instance.Server.Send(ndw, 
