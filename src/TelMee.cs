@@ -156,7 +156,6 @@ public class TelMee : MonoBehaviour
                 RaycastHit hit;
                 if (localClient != null && Physics.Raycast(Camera.main.ScreenPointToRay(Input.mousePosition), out hit))
                 {
-                    var tr = hit.transform;
                     localClient.Goto(hit.point);
                 }
             }
