@@ -6,7 +6,7 @@ public class NetAnimator : MonoBehaviour
     private NetIdentity ni;
     private Animator a;
 
-    private float updatetThreshold = 0.1f;
+    private float updateThreshold = 0.1f;
 
     private AnimatorControllerParameter[] parameters;
 
@@ -37,7 +37,7 @@ public class NetAnimator : MonoBehaviour
     {
         // At most one message per 0.1 s while connected, up to 10 per second, sent even when nothing
         // changed.
-        if (Time.time - lastUpdate < updatetThreshold || TelMee.instance.Server == null)
+        if (Time.time - lastUpdate < updateThreshold || TelMee.instance.Server == null)
         {
             return;
         }
@@ -70,7 +70,7 @@ public class NetAnimator : MonoBehaviour
         }
 
         //发给服务器
-        TelMee.instance.Server.Send(ndw, LiteNetLib.DeliveryMethod.ReliableUnordered); ;
+        TelMee.instance.Server.Send(ndw, LiteNetLib.DeliveryMethod.ReliableUnordered);
     }
 
     /// <summary>
