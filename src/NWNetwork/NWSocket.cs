@@ -12,9 +12,9 @@ namespace NWNetwork
         public Socket _socket;
 
         const int bufSize = 8 * 1024;
-        private NWSocket.State state = new NWSocket.State();
+        private State state = new State();
         private AsyncCallback recv = null;
-        public NWSocket.Log logCB;
+        public Log logCB;
         private EndPoint epFrom = new IPEndPoint(IPAddress.Any, 0);
         private EndPoint epTo = new IPEndPoint(IPAddress.Any, 0);
 
@@ -74,13 +74,13 @@ namespace NWNetwork
             {
                 return 0;
             }
-            int bytes2 = _socket.ReceiveFrom(buffer, ref epFrom);
+            int bytes = _socket.ReceiveFrom(buffer, ref epFrom);
             logCB("Receive from : " + epFrom);
             // Replies go to the last sender, so a server answers whoever spoke most recently.
             epTo = epFrom;
             epFrom2 = epFrom;
 
-            return bytes2;
+            return bytes;
         }
 
         public int Send(byte[] data)
